@@ -1,9 +1,9 @@
 /*
- * Two Harmony hooks that tie the mod's per-pen state to the pen's lifecycle. The prefix on
+ * Three Harmony hooks that tie the mod's per-pen state to the pen's lifecycle. The prefix on
  * Kennel.OnDestroy clears both pointer-keyed tables before the native object goes away. The
  * postfix on AnimalPen.SerializeTaskData appends the pen's stored target to the data object the
- * game has just built. Errors in the save hook are logged and never propagate into the game's
- * save.
+ * game has just built, and the postfix on AnimalPen.DeserializeTaskData puts it back when the
+ * game loads. Errors in the save and load hooks are logged and never propagate into the game.
  */
 using HarmonyLib;
 using SandSailorStudio.Storage;
@@ -49,6 +49,8 @@ internal static class KennelDestroyPatch
 [HarmonyPatch(typeof(AnimalPen), nameof(AnimalPen.SerializeTaskData))]
 internal static class PenSerializePatch
 {
+    internal const string TargetKey = "spgt_femalesToKeep";
+
     private static void Postfix(AnimalPen __instance, DataObject __result)
     {
         try
@@ -63,12 +65,40 @@ internal static class PenSerializePatch
             }
             // Only pens with a stored entry reach this line, so a pen whose row was set back to
             // Off writes no key.
-            __result.AddElement("spgt_femalesToKeep", new DataElementInt(femalesToKeep));
+            __result.AddElement(TargetKey, new DataElementInt(femalesToKeep));
         }
         catch (Exception exception)
         {
             Plugin.Log.LogError(
                 $"SPGT event=save_failed - this pen's gender target was not saved. Details: {exception}");
+        }
+    }
+}
+
+/// <summary>
+/// Restores a smolkr pen's target when the game loads that pen's task data.
+/// </summary>
+/// <remarks>
+/// Data without the key, as every pen without a target saves, leaves the pen without a target.
+/// </remarks>
+[HarmonyPatch(typeof(AnimalPen), nameof(AnimalPen.DeserializeTaskData))]
+internal static class PenDeserializePatch
+{
+    private static void Postfix(AnimalPen __instance, DataObject data)
+    {
+        try
+        {
+            var saved = data?.GetElement(PenSerializePatch.TargetKey)?.TryCast<DataElementInt>();
+            if (saved == null)
+            {
+                return;
+            }
+            PenTargetStore.Set(__instance, saved.value);
+        }
+        catch (Exception exception)
+        {
+            Plugin.Log.LogError(
+                $"SPGT event=load_failed - this pen's gender target was not loaded. Details: {exception}");
         }
     }
 }
