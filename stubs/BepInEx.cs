@@ -15,7 +15,6 @@ namespace BepInEx
     {
         public string GUID { get; } = GUID;
         public string Name { get; } = Name;
-        public string Version { get; } = Version;
     }
 }
 

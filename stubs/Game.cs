@@ -205,7 +205,7 @@ namespace SSSGame.UI
             panel._quantityDiv = Child("QuantityDiv", panel.transform);
             var divRect = (RectTransform)panel._quantityDiv.transform;
             divRect.anchoredPosition = new Vector2(0, -100);
-            divRect.rect = new Rect(0, 0, 300, 40);
+            divRect.rect = new Rect(300, 40);
 
             var title = Child("Title", divRect);
             panel._quantityDivTitle = title.AddComponent<TMP_Text>();

@@ -216,10 +216,8 @@ namespace UnityEngine
         public override string ToString() => $"({x:F2}, {y:F2})";
     }
 
-    public struct Rect(float x, float y, float width, float height)
+    public struct Rect(float width, float height)
     {
-        public float x = x;
-        public float y = y;
         public float width = width;
         public float height = height;
 
@@ -243,7 +241,6 @@ namespace UnityEngine.Events
     public enum UnityEventCallState
     {
         Off,
-        EditorAndRuntime,
         RuntimeOnly,
     }
 
