@@ -90,8 +90,9 @@ namespace SSSGame
         public DomesticSmolkr AddSmolkr(bool isFemale, bool mature)
         {
             var animal = new GameObject("Smolkr");
-            animal.AddComponent<Pet>()._mature = mature;
-            _ownedPets.Add(new OwnedPet { pet = animal.GetComponent<Pet>() });
+            var pet = animal.AddComponent<Pet>();
+            pet._mature = mature;
+            _ownedPets.Add(new OwnedPet { pet = pet });
             var smolkr = animal.AddComponent<DomesticSmolkr>();
             smolkr.isFemale = isFemale;
             return smolkr;
