@@ -267,8 +267,8 @@ internal static class FemalesToKeepRow
     private static RowState? Build(TaskDataPanel panel)
     {
         var template = panel._quantityDiv;
-        var template_control = panel._quantityControlPanel;
-        if (template == null || template_control == null)
+        var templateControl = panel._quantityControlPanel;
+        if (template == null || templateControl == null)
         {
             SlaughterLog.Write("row_unavailable", "reason=task_panel_has_no_quantity_row");
             return null;
@@ -279,33 +279,33 @@ internal static class FemalesToKeepRow
 
         // Paths are taken relative to the template because the clone has the same hierarchy, so
         // the same names find the matching child inside the copy.
-        var templateRelativePath = RelativePath(template.transform, template_control.transform);
+        var controlRelativePath = RelativePath(template.transform, templateControl.transform);
         var titleRelativePath = panel._quantityDivTitle != null
             ? RelativePath(template.transform, panel._quantityDivTitle.transform)
             : null;
         // Only the control is required; a missing title path just leaves the row without a title
         // to rewrite.
-        if (templateRelativePath == null)
+        if (controlRelativePath == null)
         {
             SlaughterLog.Write("row_unavailable", "reason=limit_control_is_not_inside_its_div");
             return null;
         }
 
         // Clone under an inactive holder, so the copy stays inactive until it has been rewired.
-        var scope = new GameObject("SPGT_RowHolder");
+        var holder = new GameObject("SPGT_RowHolder");
         // The holder is inactive before it gets a parent and before the clone exists, so the
         // clone's components do not start while they still carry the template's wiring.
-        scope.SetActive(false);
-        scope.transform.SetParent(parent, false);
+        holder.SetActive(false);
+        holder.transform.SetParent(parent, false);
 
         // Instantiate copies the whole subtree, including serialized listeners and group
         // membership, which the steps below undo before the clone goes live.
-        var clone = UnityEngine.Object.Instantiate(template, scope.transform);
+        var clone = UnityEngine.Object.Instantiate(template, holder.transform);
         clone.name = "SPGT_FemalesToKeepRow";
 
         // An empty path makes FindRelative return the clone itself, which covers a template div
         // that is the control.
-        var cloneControlObject = FindRelative(clone.transform, templateRelativePath);
+        var cloneControlObject = FindRelative(clone.transform, controlRelativePath);
         var control = cloneControlObject?.GetComponent<IncreaseDecreasePanel>();
         TMP_Text? title = null;
         if (titleRelativePath != null)
@@ -316,7 +316,7 @@ internal static class FemalesToKeepRow
         if (control == null)
         {
             // Nothing has been wired yet, so destroying the holder undoes the clone.
-            UnityEngine.Object.Destroy(scope);
+            UnityEngine.Object.Destroy(holder);
             SlaughterLog.Write("row_unavailable", "reason=cloned_control_not_found");
             return null;
         }
@@ -356,7 +356,7 @@ internal static class FemalesToKeepRow
         clone.transform.SetParent(parent, false);
         clone.transform.SetSiblingIndex(template.transform.GetSiblingIndex() + 1);
         // The holder is empty once the clone has moved out, so destroying it affects nothing else.
-        UnityEngine.Object.Destroy(scope);
+        UnityEngine.Object.Destroy(holder);
 
         // A static flag, so only the first row built in the session produces a layout line.
         if (!_layoutLogged)
