@@ -61,8 +61,7 @@ internal static class PenReader
         // smolkr and one other pet reports 4 owned but 3 Animals.
         for (var i = 0; i < owned.Count; i++)
         {
-            var wrapper = owned[i];
-            var pet = wrapper?.pet;
+            var pet = owned[i]?.pet;
             if (pet == null || pet.gameObject == null)
             {
                 continue;

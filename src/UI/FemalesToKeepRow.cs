@@ -450,10 +450,9 @@ internal static class FemalesToKeepRow
         for (var i = 0; i < components.Count; i++)
         {
             var component = components[i];
-            var il2cppType = component.GetIl2CppType();
             // Matching a fragment of the type name catches a localization component without
             // referencing its type; every non-matching component is kept.
-            if (il2cppType.Name.IndexOf("Locali", StringComparison.OrdinalIgnoreCase) < 0)
+            if (component.GetIl2CppType().Name.IndexOf("Locali", StringComparison.OrdinalIgnoreCase) < 0)
             {
                 continue;
             }
