@@ -11,7 +11,7 @@ using SSSGame;
 namespace SmolkrPenGenderTargets.Runtime;
 
 /// <summary>
-/// Evidence trail for the live slaughter claim.
+/// Evidence trail of each pen's slaughter choices and deaths.
 /// </summary>
 /// <remarks>
 /// Records what each pen held and what was actually culled, so real slaughter outcomes can be read

@@ -56,7 +56,7 @@ internal static class FemalesToKeepRow
         internal AnimalPen? Pen;
     }
 
-    /// <summary>Logged once, after the first successful build, so layout facts need one live run.</summary>
+    /// <summary>Set after the first successful build, so the layout is logged once per session.</summary>
     private static bool _layoutLogged;
 
     /// <summary>
@@ -493,7 +493,7 @@ internal static class FemalesToKeepRow
     private static Transform? FindRelative(Transform root, string path)
         => path.Length == 0 ? root : root.Find(path);
 
-    /// <summary>Logs the parent layout and the cloned title's components once, for the live report.</summary>
+    /// <summary>Logs the parent layout and the cloned title's components.</summary>
     private static void LogLayout(GameObject templateDiv, TMP_Text? title)
     {
         // Diagnostics only: any exception is reduced to its message here, so logging can never
